@@ -10,11 +10,9 @@ namespace ServiceHostedInIIS
     /// GenerateFaultWrappersFromWsdl wrote, so the detail goes out as the contract declares it.
     /// </summary>
     [WebService(Namespace = "urn:CALVOVEX:Framework:FaultHandling:Example")]
-    [WebServiceBinding(Name = "MathServiceSoap", Namespace = "urn:CALVOVEX:Framework:FaultHandling:Example")]
     public class MathService : WebService
     {
         [WebMethod]
-        [SoapDocumentMethod(Binding = "MathServiceSoap")]
         public int Add(int a, int b)
         {
             try
@@ -31,7 +29,6 @@ namespace ServiceHostedInIIS
         }
 
         [WebMethod]
-        [SoapDocumentMethod(Binding = "MathServiceSoap")]
         public int Divide(int a, int b)
         {
             if (b == 0)
