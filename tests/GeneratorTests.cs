@@ -19,6 +19,22 @@ namespace Tests
     End Class
 End Namespace";
 
+        const string SameNamedFaults = @"<definitions xmlns=""http://schemas.xmlsoap.org/wsdl/"" xmlns:s=""http://www.w3.org/2001/XMLSchema"" xmlns:a=""urn:a"" xmlns:b=""urn:b"" targetNamespace=""urn:a"">
+  <types>
+    <s:schema targetNamespace=""urn:a""><s:element name=""Fault""><s:complexType /></s:element></s:schema>
+    <s:schema targetNamespace=""urn:b""><s:element name=""Fault""><s:complexType /></s:element></s:schema>
+  </types>
+  <message name=""In"" />
+  <message name=""FaultA""><part name=""detail"" element=""a:Fault"" /></message>
+  <message name=""FaultB""><part name=""detail"" element=""b:Fault"" /></message>
+  <portType name=""Soap"">
+    <operation name=""Run""><input message=""a:In"" /><fault name=""FaultA"" message=""a:FaultA"" /><fault name=""FaultB"" message=""a:FaultB"" /></operation>
+  </portType>
+</definitions>";
+
+        const string SameNamedFaultTypes = @"namespace A { [System.Xml.Serialization.XmlType(Namespace = ""urn:a"")] public class Fault { } }
+namespace B { [System.Xml.Serialization.XmlType(Namespace = ""urn:b"")] public class Fault { } }";
+
         static string Generate(string arguments)
         {
             string output = Path.GetTempFileName();
@@ -43,6 +59,17 @@ End Namespace";
             string code = Generate("/ext " + faults + " /ns Wrappers /l VB");
             Assert.Contains("Public Class ArithmeticOverflowFaultException", code);
             Assert.Contains("ByVal detail As VbFaults.ArithmeticOverflowFault", code);
+        }
+
+        [Fact]
+        public void NumbersTheClassOfAFaultElementNamedAsOneInAnotherNamespace()
+        {
+            string wsdl = Path.GetTempFileName() + ".wsdl", types = Path.GetTempFileName() + ".cs";
+            File.WriteAllText(wsdl, SameNamedFaults);
+            File.WriteAllText(types, SameNamedFaultTypes);
+            string code = Generate("/i " + wsdl + " /ext Contract/Faults.cs /ext " + types + " /ns Wrappers");
+            Assert.Contains("public class FaultException", code);
+            Assert.Contains("public class Fault1Exception", code);
         }
 
         [Fact]

@@ -1,9 +1,6 @@
 using System.Linq;
 using CALVOVEX.Web.Services2.Design;
-using CALVOVEX.Web.Services2.Security;
 using Microsoft.Web.Services3.Design;
-using Microsoft.Web.Services3.Security;
-using Microsoft.Web.Services3.Security.Tokens;
 using Xunit;
 
 namespace Tests
@@ -11,11 +8,11 @@ namespace Tests
     public class WseTests
     {
         [Fact]
-        public void TokenManagerAcceptsOnlyAPasswordEqualToTheUserName()
+        public void TokenManagerAcceptsOnlyThePasswordStoredForTheUser()
         {
-            CALVOVEXBaseUsernameTokenManager manager = new CALVOVEXBaseUsernameTokenManager();
-            manager.VerifyToken(new UsernameToken("alice", "alice"));
-            Assert.Equal("Access Denied", Assert.Throws<SecurityFault>(() => manager.VerifyToken(new UsernameToken("alice", "secret"))).Message);
+            Assert.StartsWith("Token of alice accepted", Programs.Run("WseExample.exe", "alice alice"));
+            Assert.StartsWith("Token of alice refused: Access Denied", Programs.Run("WseExample.exe", "alice secret"));
+            Assert.StartsWith("Token of bob refused: Access Denied", Programs.Run("WseExample.exe", "bob bob"));
         }
 
         [Fact]

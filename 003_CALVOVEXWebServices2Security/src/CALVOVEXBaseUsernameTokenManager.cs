@@ -1,3 +1,4 @@
+using System.Configuration;
 using Microsoft.Web.Services3.Security.Tokens;
 using Microsoft.Web.Services3.Security;
 
@@ -7,12 +8,14 @@ namespace CALVOVEX.Web.Services2.Security
     {
         protected override string AuthenticateToken(UsernameToken token) 
         {
-            return token.Password;
+            // The expected password is the host's appSettings value "password:<user name>"; an
+            // unknown user gets null.
+            return ConfigurationManager.AppSettings["password:" + token.Username];
         }
 
         protected override void VerifyPlainTextPassword(UsernameToken token, string authenticatedPassword) 
         {
-            if (token.Username != authenticatedPassword)
+            if (authenticatedPassword == null || token.Password != authenticatedPassword)
                 throw new SecurityFault("Access Denied");
         }
     }

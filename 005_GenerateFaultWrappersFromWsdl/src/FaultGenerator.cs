@@ -219,7 +219,7 @@ namespace GenerateFaultWrappersFromWsdl
         /// </summary>
         private void GenerateSoapException(XmlQualifiedName elementName)
         {
-            // This check stops a second type with the same name being added to the namespace.
+            // This check stops a second class being added for the same element.
             if (mFaultMappings.ContainsKey(elementName)) return;
 
             // For example, element "invalidOrder" gives class "InvalidOrderException". Only the
@@ -228,6 +228,12 @@ namespace GenerateFaultWrappersFromWsdl
 
             if (Char.IsLower(exceptionClassName[0]))
                 exceptionClassName = Char.ToUpper(exceptionClassName[0]) + exceptionClassName.Substring(1);
+
+            // An element of the same name in another namespace gets a numbered class, for example
+            // "InvalidOrder1Exception", so no two classes in the namespace share a name.
+            string classNameStem = exceptionClassName.Substring(0, exceptionClassName.Length - "Exception".Length);
+            for (int number = 1; mFaultMappings.ContainsValue(exceptionClassName); number++)
+                exceptionClassName = classNameStem + number + "Exception";
 
             // Throws before anything is declared, so a failed lookup adds no partial class to the
             // namespace.

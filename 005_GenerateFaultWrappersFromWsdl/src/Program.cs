@@ -173,9 +173,8 @@ namespace GenerateFaultWrappersFromWsdl
             foreach (string existingTypeFile in existingTypeFiles)
             {
                 string extension = Path.GetExtension(existingTypeFile);
-                // Only the exact lowercase ".dll" extension is treated as an assembly; ".DLL"
-                // falls through to the CodeDOM extension check.
-                if (extension == ".dll")
+                // The ".dll" extension, in any case, is treated as an assembly.
+                if (string.Equals(extension, ".dll", StringComparison.OrdinalIgnoreCase))
                 {
                     assemblyFiles.Add(existingTypeFile);
                 }
