@@ -17,14 +17,12 @@ namespace CALVOVEX.Web.Services2.Design
         {
             // UsernameOverTransportAssertion
 
-            UsernameOverTransportAssertion usernameOverTransportAssertion = new UsernameOverTransportAssertion();
-            Assertions.Add(usernameOverTransportAssertion);
+            Assertions.Add(new UsernameOverTransportAssertion());
 
 
             // RequireActionHeaderAssertion
 
-            RequireActionHeaderAssertion requireActionHeaderAssertion = new RequireActionHeaderAssertion();
-            Assertions.Add(requireActionHeaderAssertion);
+            Assertions.Add(new RequireActionHeaderAssertion());
         }
 
     }
