@@ -399,11 +399,11 @@ namespace GenerateFaultWrappersFromWsdl
             // Deserializes the first child of Detail on every read, with a new XmlSerializer each
             // time. Detail must be non-null and its first child must be an element, or the
             // property access or the cast throws.
-            CodeMemberProperty typedDetailType = new CodeMemberProperty();
-            typedDetailType.Name = "TypedDetail";
-            typedDetailType.Type = new CodeTypeReference(typeNameOfDetailElement);
-            typedDetailType.Attributes = MemberAttributes.Public;
-            typedDetailType.GetStatements.Add(
+            CodeMemberProperty typedDetailProperty = new CodeMemberProperty();
+            typedDetailProperty.Name = "TypedDetail";
+            typedDetailProperty.Type = new CodeTypeReference(typeNameOfDetailElement);
+            typedDetailProperty.Attributes = MemberAttributes.Public;
+            typedDetailProperty.GetStatements.Add(
                 new CodeVariableDeclarationStatement(typeof (XmlElement), "detail",
                                                      new CodeCastExpression(typeof (XmlElement),
                                                                             new
@@ -416,13 +416,13 @@ namespace GenerateFaultWrappersFromWsdl
                                                                                                                 "FirstChild"))))
                 ;
 
-            typedDetailType.GetStatements.Add(
+            typedDetailProperty.GetStatements.Add(
                 new CodeVariableDeclarationStatement(typeof (XmlSerializer), "xmlSerializer",
                                                      new CodeObjectCreateExpression(typeof (XmlSerializer),
                                                                                     new CodeTypeOfExpression(typeNameOfDetailElement))))
                 ;
 
-            typedDetailType.GetStatements.Add(
+            typedDetailProperty.GetStatements.Add(
                 new CodeMethodReturnStatement(
                     new CodeCastExpression(typeNameOfDetailElement,
                                            new CodeMethodInvokeExpression(
@@ -430,7 +430,7 @@ namespace GenerateFaultWrappersFromWsdl
                                                new CodeObjectCreateExpression(typeof (XmlNodeReader),
                                                                               new CodeVariableReferenceExpression("detail"))))));
 
-            exceptionDeclarationType.Members.Add(typedDetailType);
+            exceptionDeclarationType.Members.Add(typedDetailProperty);
 
             mCodeNamespace.Types.Add(exceptionDeclarationType);
 
